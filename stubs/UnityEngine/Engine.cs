@@ -30,9 +30,10 @@ namespace UnityEngine
                 behaviour.started = true;
                 Call(behaviour, "Start");
             }
-            foreach (MonoBehaviour behaviour in Behaviours())
+            MonoBehaviour[] behaviours = Behaviours();
+            foreach (MonoBehaviour behaviour in behaviours)
                 Call(behaviour, "Update");
-            foreach (MonoBehaviour behaviour in objects.ToArray().SelectMany(o => o.GetComponents<MonoBehaviour>()))
+            foreach (MonoBehaviour behaviour in behaviours)
                 behaviour.RunTimers();
             time += 1f / Application.targetFrameRate;
         }
