@@ -10,7 +10,7 @@ public class Debugging : MonoBehaviour
 
     public GameControl gameController;
     GameControl gameControl;
-    public GameObject[] devObjects = new GameObject[6];
+    public GameObject[] devObjects = new GameObject[7];
     int cardsCount = 84;
 
     //----------Win button pressed----------
@@ -104,15 +104,15 @@ public class Debugging : MonoBehaviour
         switch (gameControl.gameMode)
         {
             case "Classic":
-                if (gameControl.playedTracksIterator == 81)
+                if (gameControl.playedTracksIterator >= 81)
                     CancelInvoke("AutoAnswerring");
                 break;
             case "Timed":
-                if (gameControl.playedTracksIterator == 81)
+                if (gameControl.playedTracksIterator >= 81)
                     CancelInvoke("AutoAnswerring");
                 break;
             case "Solo":
-                if (gameControl.playedTracksIterator == 56)
+                if (gameControl.playedTracksIterator >= 56)
                     CancelInvoke("AutoAnswerring");
                 break;
         }

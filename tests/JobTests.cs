@@ -396,6 +396,15 @@ public class JobTests
         Host.Press("Auto");
         Host.Wait(11);
         Assert.Equal("Your score: 30", TextOf("Score"));
+
+        // Win pressed just after an auto answer still ends it, before the run is won.
+        Host.Press("Back");
+        Host.Press("Classic");
+        Host.Press("Auto");
+        Host.Wait(3.2f);
+        Host.Press("Win");
+        Host.Wait(30);
+        Assert.Null(Find("EndGame"));
     }
 
     //----------Rules the jobs rest on----------
