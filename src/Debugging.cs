@@ -139,6 +139,6 @@ public class Debugging : MonoBehaviour
     private void Start()
     {
         // gameControl is resolved only here, so handlers run before Start would find it unset.
-        gameControl = gameController.GetComponent<GameControl>();
+        gameControl = gameController;
     }
 }

@@ -118,7 +118,7 @@ public class GameControl : MonoBehaviour
 
         Application.targetFrameRate = 30;
 
-        defaultButtonColor = optionButtons[0].GetComponent<Button>().colors;
+        defaultButtonColor = optionButtons[0].colors;
 
         audiosrc = GetComponent<AudioSource>();
 
@@ -420,7 +420,7 @@ public class GameControl : MonoBehaviour
         if (pressedButton.GetComponentInChildren<Text>().text == rightAnswer)
         {
             //----Right answer----
-            pressedButton.GetComponent<Button>().colors = rAnswer;
+            pressedButton.colors = rAnswer;
             // Each correct answer is worth 10, so for example 35 correct answers give 350, the
             // Classic card threshold.
             currentScore += 10;
@@ -435,7 +435,7 @@ public class GameControl : MonoBehaviour
         else
         {
             //----Wrong answer----
-            pressedButton.GetComponent<Button>().colors = wAnswer;
+            pressedButton.colors = wAnswer;
 
             // Lives apply only when the classic objects are active, which is Classic and Solo.
             // Timed has no lives.
@@ -502,7 +502,7 @@ public class GameControl : MonoBehaviour
         for (int i = 0; i < 4; i++)
         {
             optionButtons[i].interactable = true;
-            optionButtons[i].GetComponent<Button>().colors = defaultButtonColor;
+            optionButtons[i].colors = defaultButtonColor;
         }
 
         if(gameMode == "Classic" || gameMode == "Timed")
