@@ -713,11 +713,10 @@ public class GameControl : MonoBehaviour
     void GetNewCard()
     {
         string newCard = null;
-        List<string> receivededCards = new List<string>();
-        receivededCards = FindReceivedCards();
+        List<string> receivedCards = FindReceivedCards();
 
         // Once every card is collected, no card is shown and nothing is written.
-        if (receivededCards.Count == cardsCount)
+        if (receivedCards.Count == cardsCount)
             return;
 
         for (int i = 0; i < cardsCount; i++)
@@ -726,9 +725,9 @@ public class GameControl : MonoBehaviour
 
             if (i > 0)
             {
-                for (int j = 0; j < receivededCards.Count; j++)
+                for (int j = 0; j < receivedCards.Count; j++)
                 {
-                    if (newCard == receivededCards[j])
+                    if (newCard == receivedCards[j])
                     {
                         i--;
                         break;
