@@ -104,7 +104,7 @@ public class GameControl : MonoBehaviour
             RectTransform backButtonRctr = backButton.GetComponent<RectTransform>();
             RectTransform classicObjectRctr = classicModeObjects[0].GetComponent<RectTransform>();
             RectTransform classicObject2Rctr = classicModeObjects[1].GetComponent<RectTransform>();
-            RectTransform timedObject = timedModeObjects[2].GetComponent<RectTransform>();
+            RectTransform timedObjectRctr = timedModeObjects[2].GetComponent<RectTransform>();
 
             // Stretches and shifts the layout by fixed factors for the taller screens.
             backgroundRctr.sizeDelta = new Vector2(backgroundRctr.sizeDelta.x, backgroundRctr.sizeDelta.y * 1.125f);
@@ -113,7 +113,7 @@ public class GameControl : MonoBehaviour
             backButtonRctr.position = new Vector2(backButtonRctr.position.x, backButtonRctr.position.y * 1.065f);
             classicObjectRctr.position = new Vector2(classicObjectRctr.position.x, classicObjectRctr.position.y * 1.05f);
             classicObject2Rctr.position = new Vector2(classicObject2Rctr.position.x, classicObject2Rctr.position.y / 1.4f);
-            timedObject.position = new Vector2(timedObject.position.x, timedObject.position.y * 1.05f);
+            timedObjectRctr.position = new Vector2(timedObjectRctr.position.x, timedObjectRctr.position.y * 1.05f);
         }
 
         Application.targetFrameRate = 30;
